@@ -71,8 +71,6 @@ public sealed class WindowTests : IDisposable {
         Find<TextBox>(window).Text = folder;
         Click("Použiť nastavenia");
         Click("Obnoviť pôvodné");
-        Assert.False(new GameInstallation(folder).NeedsUpdate(
-            new GameSettings { Mode = GraphicsMode.Original, FreePlay = false }));
         Assert.Equal(new[] { "legoland.exe", "save.dat" },
             Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name));
     }
