@@ -233,15 +233,13 @@ internal sealed class LauncherWindow : Form {
     }
 
     int FittedWidth(GraphicsMode mode) {
-        Screen screen = Screen.FromControl(this);
-        Rectangle area = screen.WorkingArea;
+        Rectangle area = Screen.FromControl(this).WorkingArea;
         Size frame = SystemInformation.FrameBorderSize;
         // Estimates the window frame as the border plus 2 px on each side, plus the caption height
         // on top. Example: a 1920×1040 working area with a 4 px border and a 23 px caption leaves
         // 1908×1005. At 1080p, 1920 is cut to 1920·1005/1080 = 1786.
         int horizontalFrame = (frame.Width + 2) * 2;
-        int verticalFrame = (SystemInformation.FrameBorderSize.Height + 2) * 2
-                            + SystemInformation.CaptionHeight;
+        int verticalFrame = (frame.Height + 2) * 2 + SystemInformation.CaptionHeight;
         return GameSettings.FitWidth(mode, (int)width.Value,
             area.Width - horizontalFrame, area.Height - verticalFrame);
     }
