@@ -8,6 +8,8 @@
  * stops code-driven combo changes from overwriting the width.
  */
 using System;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
@@ -310,11 +312,10 @@ internal sealed class LauncherWindow : Form {
         try {
             // The runas verb with shell execute asks Windows for administrator rights before the
             // helper starts.
-            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(
-                new System.Diagnostics.ProcessStartInfo(
-                    Application.ExecutablePath, arguments) {
+            using (Process process = Process.Start(
+                new ProcessStartInfo(Application.ExecutablePath, arguments) {
                     Verb = "runas", UseShellExecute = true,
-                    WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
+                    WindowStyle = ProcessWindowStyle.Hidden
                 })) {
                 process.WaitForExit();
                 // Success needs exit code 0 and a new NeedsUpdate check showing the installation
@@ -324,7 +325,7 @@ internal sealed class LauncherWindow : Form {
                         "Zápis do priečinka hry sa nepodaril. "
                         + "Skontroluj, či je hra zatvorená.");
             }
-        } catch (System.ComponentModel.Win32Exception failure) {
+        } catch (Win32Exception failure) {
             // Only this native error code becomes the cancelled-confirmation message; any other
             // Win32 failure is rethrown.
             if (failure.NativeErrorCode != 1223)
