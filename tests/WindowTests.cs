@@ -3,6 +3,7 @@
  * settings, and its buttons apply, restore and start the stand-in game in a game folder.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -116,7 +117,7 @@ public sealed class WindowTests : IDisposable {
         return All<T>(parent).Single();
     }
 
-    static System.Collections.Generic.IEnumerable<T> All<T>(Control parent) where T : Control {
+    static IEnumerable<T> All<T>(Control parent) where T : Control {
         foreach (Control child in parent.Controls) {
             if (child is T)
                 yield return (T)child;
